@@ -284,9 +284,10 @@ namespace FAlib
             this.m_cImportRawList = null;
             this.m_nImportRawListLength = 0;
             this.m_cImportRawPath = "";
-            // This frees the import buffer but leaves the pointer set. Initialize and ImportRaw
-            // are the places that null it afterwards.
+            // This frees the import buffer and nulls the pointer, so a later release does not
+            // free it twice.
             Module1.yw(m_nImportedWholeStream);
+            m_nImportedWholeStream = null;
             m_nImportedLength = 0;
 
             // Defaults for Time Binning Dialog Parameters
@@ -613,8 +614,8 @@ namespace FAlib
                     break;
             }
 
-            // The flag is set even when AppendRaw failed. Callers must check the return value.
-            this.m_bImportedAvailable = (int)1;
+            // The flag says whether the import succeeded.
+            this.m_bImportedAvailable = retVal;
             Module1.yw(this.m_nImportedWholeStream);
             this.m_nImportedWholeStream = (Byte*)0;
 
@@ -644,7 +645,7 @@ namespace FAlib
             if (this.m_bProcessedFCS != (int)0)
             {
                 // The sentinels start inverted, with min above max. If no enabled channel supplies
-                // a value, the fallback below replaces them.
+                // a value, they stay inverted and the fallback below gives the default range.
                 this.m_rCorrelationRangeMax = (double)-100000;
                 this.m_rCorrelationRangeMin = (double)100000;
                 _i = 0;
@@ -728,13 +729,13 @@ namespace FAlib
                 // 然后创建一个默认范围。
                 if (this.m_rCorrelationRangeMin >= this.m_rCorrelationRangeMax)
                 {
-                    // A flat curve is widened by 10 percent on each side, so a value of 2.0
-                    // becomes the range 1.8 to 2.2.
-                    this.m_rCorrelationRangeMin = this.m_rCorrelationRangeMax * 0.9;
-                    double _p;
-                    this.m_rCorrelationRangeMax = _p = this.m_rCorrelationRangeMax * 1.1;
-                    // A zero value cannot be widened by a factor, so a fixed range of ±0.1 is used
-                    // instead.
+                    // A flat curve is widened by 10 percent of its value on each side, so a value
+                    // of 2.0 becomes the range 1.8 to 2.2 and -2.0 the range -2.2 to -1.8.
+                    double _p = this.m_rCorrelationRangeMin > this.m_rCorrelationRangeMax ? 0.0 : Math.Abs(this.m_rCorrelationRangeMax) * 0.1;
+                    this.m_rCorrelationRangeMin = this.m_rCorrelationRangeMax - _p;
+                    this.m_rCorrelationRangeMax = this.m_rCorrelationRangeMax + _p;
+                    // A zero value, or no value at all, cannot be widened by a factor, so a fixed
+                    // range of ±0.1 is used instead.
                     if (_p == 0.0)
                     {
                         this.m_rCorrelationRangeMin = -0.1;
@@ -1056,11 +1057,11 @@ namespace FAlib
                 // Calculate length of the rebinned time mode rawdata
                 // 计算重新分档后的时间模式原始数据的长度
                 binSize = (UInt64)((double)this.m_nSamplingFrequency / (double)frequency + 0.5);
-                // One output bin fewer than fits is kept, so a trailing partial bin is never read.
-                newLength = this.m_nStreamLengthTM1 / binSize - 1;
+                // Every whole output bin is kept; a trailing partial bin is never read.
+                // One shared buffer holds the sums for both channels. It is sized from channel 1
+                // when it is in use, else from channel 2.
+                newLength = ((this.m_nChannelMode & 1) != 0 ? this.m_nStreamLengthTM1 : this.m_nStreamLengthTM2) / binSize;
                 arrayLength = (int)newLength;
-                // One shared buffer holds the sums for both channels. It is sized for channel 1,
-                // so channel 2 must not be longer.
                 buffer = new UInt32[arrayLength];
                 if (buffer == null)
                 {
@@ -1226,11 +1227,16 @@ namespace FAlib
                         }
                     }
                 }
-                // Bins left after the last photon repeat the previous value. This requires that at
-                // least one bin was written, or index - 1 would underflow.
+                // Bins left after the last photon repeat the previous value. When no bin was
+                // written, the photons counted so far fill the first bin and the rest stay empty.
                 while (index < this.m_nStreamLengthTM1)
                 {
                     stream = this.m_nStreamTM1;
+                    if (index == 0)
+                    {
+                        stream[0] = count;
+                        break;
+                    }
                     stream[index] = stream[index - 1];
                     index++;
                 }
@@ -1276,6 +1282,11 @@ namespace FAlib
                 while (index < this.m_nStreamLengthTM2)
                 {
                     stream = this.m_nStreamTM2;
+                    if (index == 0)
+                    {
+                        stream[0] = count;
+                        break;
+                    }
                     stream[index] = stream[index - 1];
                     index++;
                 }
@@ -1665,12 +1676,16 @@ namespace FAlib
                     cascades++;
                 } while (m_rCorrelationLagMax <= m_nDuration * 1e+06 / m_nClockFrequency / 20.0);
             }
-            // If the duration is shorter than 20 lags, cascades stays 0. The unsigned arithmetic
-            // then wraps, and the correction below uses 2^-1.
-            m_nCorrelationLength = m_nCorrelationMTSteps * cascades - 1;
-            // The last step added passed the limit and is taken off again, so the maximum is the
-            // last lag that was accepted.
-            m_rCorrelationLagMax = m_rCorrelationLagMax - Math.Pow((double)m_nCorrelationMTBase, (double)(cascades - 1)) * m_rCorrelationLagMin;
+            // If the duration is shorter than 20 lags, cascades stays 0: there is no lag, and the
+            // maximum stays the one-bin lag.
+            m_nCorrelationLength = 0;
+            if (cascades > 0)
+            {
+                m_nCorrelationLength = m_nCorrelationMTSteps * cascades - 1;
+                // The last step added passed the limit and is taken off again, so the maximum is the
+                // last lag that was accepted.
+                m_rCorrelationLagMax = m_rCorrelationLagMax - Math.Pow((double)m_nCorrelationMTBase, (double)(cascades - 1)) * m_rCorrelationLagMin;
+            }
             return 1;
         }
 
@@ -1814,17 +1829,17 @@ namespace FAlib
                 } while ((uint)m_nTrendCorrCurrent < steps);
             }
 
-            // Apply the evaluation offset
+            // Apply the evaluation offset, within the steps evaluated
             // 应用评估偏移量
             m_nTrendCorrBestA = (int)m_nEvalOffset + m_nTrendCorrBestA;
-            if ((uint)m_nTrendCorrBestA >= m_nEvalSteps)
+            if ((uint)m_nTrendCorrBestA >= steps)
             {
-                m_nTrendCorrBestA = (int)m_nEvalSteps - 1;
+                m_nTrendCorrBestA = (int)steps - 1;
             }
             m_nTrendCorrBestB = (int)m_nEvalOffset + m_nTrendCorrBestB;
-            if ((uint)m_nTrendCorrBestB >= m_nEvalSteps)
+            if ((uint)m_nTrendCorrBestB >= steps)
             {
-                m_nTrendCorrBestB = (int)m_nEvalSteps - 1;
+                m_nTrendCorrBestB = (int)steps - 1;
             }
 
             m_nCurrCorrFrequency = m_nCorrelationFrequency;
@@ -1834,8 +1849,7 @@ namespace FAlib
             // The lag table is rebuilt for the full correlation frequency before the final run
             // with the chosen frequencies.
             CorrelationDetermineLength();
-            CorrelationProcessTime();
-            return 1;
+            return CorrelationProcessTime();
         }
     }
 
