@@ -11,7 +11,7 @@ namespace FAlib
         {
             UInt64 k, length, lag;
             m_bProcessedFCS = 0;
-            length = (UInt64)m_nDuration * m_nCurrCorrFrequency / m_nClockFrequency;
+            length = m_nDuration * m_nCurrCorrFrequency / m_nClockFrequency;
 
             // Lag list: the spacing grows by m_nCorrelationMTBase every m_nCorrelationMTSteps lags
             // 延迟列表：每m_nCorrelationMTSteps个延迟，间距增长m_nCorrelationMTBase倍

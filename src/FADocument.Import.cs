@@ -149,7 +149,7 @@ namespace FAlib
         // 每个分档的n个光子均匀分布在分档内。
         private UInt32[] TimeToPhotonStream(UInt32[] stream, UInt64 length, out UInt64 photons)
         {
-            UInt64 i, j, n, binStart, binWidth, position, previous;
+            UInt64 i, j, next, binStart, binWidth, position, previous;
             photons = 0;
             for (i = 0; i < length; i++)
             {
@@ -157,7 +157,7 @@ namespace FAlib
             }
             UInt32[] result = new UInt32[photons];
             previous = 0;
-            n = 0;
+            next = 0;
             for (i = 0; i < length; i++)
             {
                 binStart = i * m_nClockFrequency / m_nSamplingFrequency;
@@ -165,9 +165,9 @@ namespace FAlib
                 for (j = 0; j < stream[i]; j++)
                 {
                     position = binStart + ((j + 1) * binWidth + stream[i] - 1) / stream[i];
-                    result[n] = (UInt32)(position - previous);
+                    result[next] = (UInt32)(position - previous);
                     previous = position;
-                    n++;
+                    next++;
                 }
             }
             return result;
