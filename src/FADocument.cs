@@ -1374,7 +1374,7 @@ namespace FAlib
                 // position always stays within the array.
                 twoWindows = (UInt64)(binWindow << 1);
                 length = m_nStreamLengthTM1;
-                while (position < m_nStreamLengthTM1 - twoWindows)
+                while (position + twoWindows < m_nStreamLengthTM1)
                 {
                     sumBefore = 0;
                     sumAfter = 0;
@@ -1511,7 +1511,7 @@ namespace FAlib
                 falling = 0;
                 twoWindows = (UInt64)(binWindow << 1);
                 length = m_nStreamLengthTM2;
-                while (position < m_nStreamLengthTM2 - twoWindows)
+                while (position + twoWindows < m_nStreamLengthTM2)
                 {
                     sumBefore = 0;
                     sumAfter = 0;

@@ -111,6 +111,12 @@ namespace FAlib.Tests
             Assert.Equal(1, document.OnTransformrawdataRemovespikes());
             Assert.Equal(steady, document.m_nStreamPM1);
             Assert.Equal(48000000ul, document.m_nDuration);
+
+            // A recording shorter than the two windows the scan compares is left as it is.
+            uint[] brief = Enumerable.Repeat(2400u, 100).ToArray();
+            FADocument shortRecording = Documents.Imported(0, brief);
+            Assert.Equal(1, shortRecording.OnTransformrawdataRemovespikes());
+            Assert.Equal(brief, shortRecording.m_nStreamPM1);
         }
 
         [Fact]
