@@ -295,7 +295,7 @@ namespace FAlib
             m_nFAOffsetTM1 = 0;
             m_nFAOffsetTM2 = 0;
             m_rFAScaleTM = 1.0;
-            m_bFAAutoConvert = (int)0;
+            m_bFAAutoConvert = 0;
             m_nPQRoute1 = 1;
             m_nPQRoute2 = 2;
             m_nZNDet1 = 1;
@@ -344,8 +344,8 @@ namespace FAlib
             this.m_rDisplayTraceRangeAve1 = 0.0f;
             this.m_rDisplayTraceRangeAve2 = 0.0f;
             this.m_nDisplayTraceChannelMode = 3;
-            this.m_bDisplayTraceLinX = (int)1;
-            this.m_bDisplayTraceLinY = (int)1;
+            this.m_bDisplayTraceLinX = 1;
+            this.m_bDisplayTraceLinY = 1;
 
             // Defaults for FCS plots.
             // 默认的相关图设置。
@@ -364,13 +364,13 @@ namespace FAlib
             this.m_rTrendCorrEval2 = 0.0;
             this.m_rTrendCorrEvalX = 0.0;
             this.m_sConfigFileName = "";
-            this.m_bInteractive = (int)1;
+            this.m_bInteractive = 1;
 
             this.m_nCorrelationLength = 0;
             // The channel masks use bit 1 for channel 1, bit 2 for channel 2 and bit 4 for the
             // cross correlation, so 7 selects all three.
             this.m_nCorrelationChannelMode = 7;
-            this.m_bCorrelationSelected = (int)0;
+            this.m_bCorrelationSelected = 0;
             this.m_rCorrelationFirstPoint = 0.0;
             this.m_rCorrelationSecondPoint = 1.0;
             this.m_nCorrelationDisplayChannelMode = 7;
@@ -385,8 +385,8 @@ namespace FAlib
             this.m_nCurrCorrFrequency = 100000;
             this.m_nEvalDepth = 4;
             this.m_nEvalOffset = 0;
-            this.m_bEvalNorm = (int)1;
-            this.m_bEvalSym = (int)0;
+            this.m_bEvalNorm = 1;
+            this.m_bEvalSym = 0;
             this.m_nEvalSteps = 9;
             // Each evaluation step divides the detrend frequency by this factor. Nine steps from
             // 2.0 Hz run down to 2.0 / 16 = 0.125 Hz.
@@ -397,7 +397,7 @@ namespace FAlib
             this.m_nTrendCorrBestA = -1;
             this.m_nTrendCorrBestB = -1;
             this.m_nTrendCorrCurrent = -1;
-            this.m_bCorrParaChecked = (int)0;
+            this.m_bCorrParaChecked = 0;
 
             // Defaults for Intensity Time Trace.
             // 强度时间轨迹的默认值。
@@ -458,9 +458,9 @@ namespace FAlib
 
             // Defaults for data fitting.
             // 数据拟合的默认值。
-            this.m_bFitted1 = (int)0;
-            this.m_bFitted2 = (int)0;
-            this.m_bFittedX = (int)0;
+            this.m_bFitted1 = 0;
+            this.m_bFitted2 = 0;
+            this.m_bFittedX = 0;
             this.m_nFitModelNo = 0;
             this.m_nFitNoOfParas = 0;
             this.m_nFitModus = 0;
@@ -500,8 +500,8 @@ namespace FAlib
             this.m_nFitFirst = 0;
             this.m_nFitSecond = 0;
 
-            this.m_nAnnotation = (Byte)((int)'\u0020');
-            this.m_bFCSSplitFile = (int)1;
+            this.m_nAnnotation = (Byte)' ';
+            this.m_bFCSSplitFile = 1;
             this.m_nFCSGinf = 0;
             this.m_nFCSLagUnit = 1;
 
@@ -519,7 +519,7 @@ namespace FAlib
             // 重置停止请求。
             m_bRequestStop = 0;
 
-            return (int)1;
+            return 1;
         }
 
         /// <summary>
@@ -594,20 +594,20 @@ namespace FAlib
             // Only one file is imported, so the loop below runs exactly once, with index 0.
             this.m_nImportRawListLength = 1;
 
-            this.m_bImportedAvailable = ((int)0);
+            this.m_bImportedAvailable = 0;
 
             i = 0;
             while (true)
             {
                 // Once retVal drops to 0, later AppendRaw calls are skipped and the result stays
                 // 0.
-                if (retVal != (int)0 && this.AppendRaw(i, filename) != (int)0)
+                if (retVal != 0 && this.AppendRaw(i, filename) != 0)
                 {
-                    retVal = (int)1;
+                    retVal = 1;
                 }
                 else
                 {
-                    retVal = (int)0;
+                    retVal = 0;
                 }
                 i++;
                 if (i >= this.m_nImportRawListLength)
@@ -617,11 +617,11 @@ namespace FAlib
             // The flag says whether the import succeeded.
             this.m_bImportedAvailable = retVal;
             Module1.yw(this.m_nImportedWholeStream);
-            this.m_nImportedWholeStream = (Byte*)0;
+            this.m_nImportedWholeStream = null;
 
             // Automatic time to photon mode transformation
             // 自动的时间到光子模式的转换
-            if (this.m_bFAAutoConvert != (int)0 && this.m_nSamplingMode == 1)
+            if (this.m_bFAAutoConvert != 0 && this.m_nSamplingMode == 1)
             {
                 this.OnTransformrawdataTimetophotonmode();
             }
@@ -632,7 +632,7 @@ namespace FAlib
             this.GenerateDisplayTrace(1.0f);
             this.DisplayTraceRangeAndStatistics(0.0f);
 
-            this.m_bProcessing = (int)0;
+            this.m_bProcessing = 0;
 
             return retVal;
         }
@@ -642,12 +642,12 @@ namespace FAlib
         public void DisplayCorrelationStatistics()
         {
             uint _i;
-            if (this.m_bProcessedFCS != (int)0)
+            if (this.m_bProcessedFCS != 0)
             {
                 // The sentinels start inverted, with min above max. If no enabled channel supplies
                 // a value, they stay inverted and the fallback below gives the default range.
-                this.m_rCorrelationRangeMax = (double)-100000;
-                this.m_rCorrelationRangeMin = (double)100000;
+                this.m_rCorrelationRangeMax = -100000.0;
+                this.m_rCorrelationRangeMin = 100000.0;
                 _i = 0;
                 if (_i < this.m_nCorrelationLength)
                 {
@@ -997,44 +997,44 @@ namespace FAlib
         // 删除选定的通道。
         public void OnTransformrawdataDeletechannels(uint channel)
         {
-            this.m_bProcessing = (int)1;
+            this.m_bProcessing = 1;
             // Channel 0 removes the first channel and leaves mode 2. Any other value except 1 only
             // runs the garbage collection.
-            if (channel == (uint)0)
+            if (channel == 0)
             {
                 this.m_nChannelMode = 2;
                 this.m_nCorrelationChannelMode = 2;
                 if (this.m_nSamplingMode == 1)
                 {
                     this.m_nStreamTM1 = null;
-                    this.m_nStreamLengthTM1 = (UInt64)0;
+                    this.m_nStreamLengthTM1 = 0;
                 }
                 else
                 {
                     this.m_nStreamPM1 = null;
-                    this.m_nStreamLengthPM1 = (UInt64)0;
+                    this.m_nStreamLengthPM1 = 0;
                 }
                 this.m_rDisplayTrace1 = null;
             }
-            else if (channel == (uint)1)
+            else if (channel == 1)
             {
                 this.m_nChannelMode = 1;
                 this.m_nCorrelationChannelMode = 1;
                 if (this.m_nSamplingMode == 1)
                 {
                     this.m_nStreamTM2 = null;
-                    this.m_nStreamLengthTM2 = (UInt64)0;
+                    this.m_nStreamLengthTM2 = 0;
                 }
                 else
                 {
                     this.m_nStreamPM2 = null;
-                    this.m_nStreamLengthPM2 = (UInt64)0;
+                    this.m_nStreamLengthPM2 = 0;
                 }
                 this.m_rDisplayTrace2 = null;
             }
             System.GC.Collect();
             System.GC.WaitForFullGCComplete();
-            this.m_bProcessing = (int)0;
+            this.m_bProcessing = 0;
         }
 
         // Transform Raw and Time Mode-data from Photon to Time mode
@@ -1065,7 +1065,7 @@ namespace FAlib
                 buffer = new UInt32[arrayLength];
                 if (buffer == null)
                 {
-                    this.m_bProcessing = (int)0;
+                    this.m_bProcessing = 0;
                     return 0;
                 }
                 // Check if bit 1 is set
@@ -1089,7 +1089,7 @@ namespace FAlib
                     this.m_nStreamTM1 = new UInt32[arrayLength];
                     if (this.m_nStreamTM1 == null)
                     {
-                        this.m_bProcessing = (int)0;
+                        this.m_bProcessing = 0;
                         return 0;
                     }
                     this.m_nStreamLengthTM1 = newLength;
@@ -1118,7 +1118,7 @@ namespace FAlib
                     this.m_nStreamTM2 = new UInt32[arrayLength];
                     if (this.m_nStreamTM2 == null)
                     {
-                        this.m_bProcessing = (int)0;
+                        this.m_bProcessing = 0;
                         return 0;
                     }
                     this.m_nStreamLengthTM2 = newLength;
@@ -1133,7 +1133,7 @@ namespace FAlib
                 this.m_nSamplingFrequency = frequency;
                 System.GC.Collect();
                 System.GC.WaitForFullGCComplete();
-                this.m_bProcessing = (int)0;
+                this.m_bProcessing = 0;
                 return 1;
             }
 
@@ -1147,7 +1147,7 @@ namespace FAlib
             // 计算变换时间模式的原始数据文件(光子/时间)
             length = (UInt64)((double)(this.m_nDuration * frequency) / clock + 0.5);
 
-            if ((this.m_nChannelMode & (uint)(1)) != 0)
+            if ((this.m_nChannelMode & 1) != 0)
             {
                 try
                 {
@@ -1159,7 +1159,7 @@ namespace FAlib
                 }
                 if (this.m_nStreamTM1 == null)
                 {
-                    this.m_bProcessing = (int)0;
+                    this.m_bProcessing = 0;
                     return 0;
                 }
                 this.m_nStreamLengthTM1 = length;
@@ -1183,7 +1183,7 @@ namespace FAlib
                 }
                 if (this.m_nStreamTM2 == null)
                 {
-                    this.m_bProcessing = (int)0;
+                    this.m_bProcessing = 0;
                     return 0;
                 }
                 this.m_nStreamLengthTM2 = length;
@@ -1302,7 +1302,7 @@ namespace FAlib
 
             System.GC.Collect();
             System.GC.WaitForFullGCComplete();
-            this.m_bProcessing = (int)0;
+            this.m_bProcessing = 0;
             return 1;
         }
 
@@ -1328,7 +1328,7 @@ namespace FAlib
 
             // If time mode then transform to photon mode
             // 如果时间模式则转换为光子模式
-            if (previousMode == 1 && (this.OnTransformrawdataTimetophotonmode()) == 0)
+            if (previousMode == 1 && this.OnTransformrawdataTimetophotonmode() == 0)
             {
                 this.m_bProcessing = 0;
                 return 0;
@@ -1372,7 +1372,7 @@ namespace FAlib
             {
                 // The scan stops two windows before the end, so the window after the current
                 // position always stays within the array.
-                twoWindows = (UInt64)(binWindow << 1);
+                twoWindows = binWindow << 1;
                 length = m_nStreamLengthTM1;
                 while (position + twoWindows < m_nStreamLengthTM1)
                 {
@@ -1470,7 +1470,7 @@ namespace FAlib
                         // Transform to a proper sampling mode
                         // 转换为适当的采样模式
                         m_nSamplingFrequency = previousFrequency;
-                        if ((OnTransformrawdataPhotontotimemode(frequency, 0, 0.0, 1.0)) == 0)
+                        if (OnTransformrawdataPhotontotimemode(frequency, 0, 0.0, 1.0) == 0)
                         {
                             // If originally in time mode then transform back to time mode
                             // 如果原来是时间模式则转换回时间模式
@@ -1509,7 +1509,7 @@ namespace FAlib
                 spikeEnd = 0;
                 rising = 0;
                 falling = 0;
-                twoWindows = (UInt64)(binWindow << 1);
+                twoWindows = binWindow << 1;
                 length = m_nStreamLengthTM2;
                 while (position + twoWindows < m_nStreamLengthTM2)
                 {
@@ -1592,7 +1592,7 @@ namespace FAlib
                         // Transform to a proper sampling mode
                         // 转换为适当的采样模式
                         m_nSamplingFrequency = previousFrequency;
-                        if ((OnTransformrawdataPhotontotimemode(frequency, 0, 0.0, 1.0)) == 0)
+                        if (OnTransformrawdataPhotontotimemode(frequency, 0, 0.0, 1.0) == 0)
                         {
                             // If originally in time mode then transform back to time mode
                             // 如果原来是时间模式则转换回时间模式
@@ -1635,7 +1635,7 @@ namespace FAlib
             // Transform to the previous sampling mode
             // 转换为之前的采样模式
             m_nSamplingFrequency = previousFrequency;
-            if (previousMode == 1 && (OnTransformrawdataPhotontotimemode(previousFrequency, 1, 0.0, 1.0)) == 0)
+            if (previousMode == 1 && OnTransformrawdataPhotontotimemode(previousFrequency, 1, 0.0, 1.0) == 0)
             {
                 this.m_bProcessing = 0;
                 return 0;
@@ -1644,7 +1644,7 @@ namespace FAlib
             System.GC.Collect();
             System.GC.WaitForFullGCComplete();
 
-            this.m_bProcessing = (int)0;
+            this.m_bProcessing = 0;
             return 1;
         }
 
@@ -1671,7 +1671,7 @@ namespace FAlib
                     {
                         // Each cascade adds 10 lags with spacing base^cascade times the minimum,
                         // so the spacing doubles from one cascade to the next.
-                        m_rCorrelationLagMax = Math.Pow((double)m_nCorrelationMTBase, (double)cascades) * m_rCorrelationLagMin + m_rCorrelationLagMax;
+                        m_rCorrelationLagMax = Math.Pow(m_nCorrelationMTBase, cascades) * m_rCorrelationLagMin + m_rCorrelationLagMax;
                     }
                     cascades++;
                 } while (m_rCorrelationLagMax <= m_nDuration * 1e+06 / m_nClockFrequency / 20.0);
@@ -1684,7 +1684,7 @@ namespace FAlib
                 m_nCorrelationLength = m_nCorrelationMTSteps * cascades - 1;
                 // The last step added passed the limit and is taken off again, so the maximum is the
                 // last lag that was accepted.
-                m_rCorrelationLagMax = m_rCorrelationLagMax - Math.Pow((double)m_nCorrelationMTBase, (double)(cascades - 1)) * m_rCorrelationLagMin;
+                m_rCorrelationLagMax = m_rCorrelationLagMax - Math.Pow(m_nCorrelationMTBase, cascades - 1) * m_rCorrelationLagMin;
             }
             return 1;
         }
@@ -1701,14 +1701,14 @@ namespace FAlib
             {
                 steps = m_nEvalSteps;
             }
-            m_rTrendCorrFreq = new double[(int)steps];
-            m_rTrendCorrListA = new double[(int)steps];
-            m_rTrendCorrListB = new double[(int)steps];
+            m_rTrendCorrFreq = new double[steps];
+            m_rTrendCorrListA = new double[steps];
+            m_rTrendCorrListB = new double[steps];
             for (i = 0; i < steps; i++)
             {
                 // Candidate frequencies decrease geometrically. With detrending off, there is a
                 // single step using m_rDetrendFrequency.
-                m_rTrendCorrFreq[i] = m_rDetrendFrequency / Math.Pow(m_rEvalFactor, (double)i);
+                m_rTrendCorrFreq[i] = m_rDetrendFrequency / Math.Pow(m_rEvalFactor, i);
                 m_rTrendCorrListA[i] = 0.0;
                 m_rTrendCorrListB[i] = 0.0;
             }
