@@ -411,15 +411,13 @@ namespace FAlib
             this.m_rIntCorrCPS2Int1 = 0.0;
             this.m_rIntCorrCPS1Int2 = 0.0;
             this.m_rIntCorrCPS2Int2 = 0.0;
-            uint _i = 0;
             // This loop needs the four-slot arrays that Initialize creates, so Initialize must run
             // before this method.
-            do
+            for (uint i = 0; i < 4; i++)
             {
-                m_rIntCorrG1ave[_i] = 0; m_rIntCorrG2ave[_i] = 0; m_rIntCorrGXave[_i] = 0;
-                m_rIntCorrG1std[_i] = 0; m_rIntCorrG2std[_i] = 0; m_rIntCorrGXstd[_i] = 0;
-                _i++;
-            } while (_i < 4);
+                m_rIntCorrG1ave[i] = 0; m_rIntCorrG2ave[i] = 0; m_rIntCorrGXave[i] = 0;
+                m_rIntCorrG1std[i] = 0; m_rIntCorrG2std[i] = 0; m_rIntCorrGXstd[i] = 0;
+            }
             this.m_rIntCorrInt1Pt1 = 0.0;
             this.m_rIntCorrInt1Pt2 = 1.0;
             this.m_rIntCorrInt2Pt1 = 0.0;
@@ -641,87 +639,76 @@ namespace FAlib
         // 计算相关显示区域的最小值和最大值。
         public void DisplayCorrelationStatistics()
         {
-            uint _i;
+            uint i;
             if (this.m_bProcessedFCS != 0)
             {
                 // The sentinels start inverted, with min above max. If no enabled channel supplies
                 // a value, they stay inverted and the fallback below gives the default range.
                 this.m_rCorrelationRangeMax = -100000.0;
                 this.m_rCorrelationRangeMin = 100000.0;
-                _i = 0;
-                if (_i < this.m_nCorrelationLength)
+                // A channel counts only when it is both computed (m_nCorrelationChannelMode)
+                // and shown (m_nCorrelationDisplayChannelMode).
+                for (i = 0; i < this.m_nCorrelationLength; i++)
                 {
-                    UInt32 _m, _n, _o;
-                    _m = this.m_nCorrelationChannelMode;
-                    // A channel counts only when it is both computed (m_nCorrelationChannelMode)
-                    // and shown (m_nCorrelationDisplayChannelMode).
-                    Byte _l = (Byte)(_m & 1);
-                    _n = (UInt32)(_m & 2);
-                    _o = (UInt32)(_m & 4);
-
-                    do
+                    if ((this.m_nCorrelationChannelMode & 1) != 0 && (this.m_nCorrelationDisplayChannelMode & 1) != 0)
                     {
-                        if (_l != 0 && (this.m_nCorrelationDisplayChannelMode & 1) != 0)
+                        // Adjust if (value < min) then set = min
+                        // 调整if（值<min），则set= min
+                        if (this.m_rCorrelationValue1[i]
+                                < this.m_rCorrelationRangeMin)
                         {
-                            // Adjust if (value < min) then set = min
-                            // 调整if（值<min），则set= min
-                            if (this.m_rCorrelationValue1[_i]
-                                    < this.m_rCorrelationRangeMin)
-                            {
-                                this.m_rCorrelationRangeMin =
-                                        this.m_rCorrelationValue1[_i];
-                            }
-                            // Adjust if (value > max) then set = max
-                            // 调整if（value> max），则set = max
-                            if (this.m_rCorrelationValue1[_i]
-                                    > this.m_rCorrelationRangeMax)
-                            {
-                                this.m_rCorrelationRangeMax =
-                                        this.m_rCorrelationValue1[_i];
-                            }
+                            this.m_rCorrelationRangeMin =
+                                    this.m_rCorrelationValue1[i];
                         }
+                        // Adjust if (value > max) then set = max
+                        // 调整if（value> max），则set = max
+                        if (this.m_rCorrelationValue1[i]
+                                > this.m_rCorrelationRangeMax)
+                        {
+                            this.m_rCorrelationRangeMax =
+                                    this.m_rCorrelationValue1[i];
+                        }
+                    }
 
-                        if (_n != 0 && (this.m_nCorrelationDisplayChannelMode & 2) != 0)
+                    if ((this.m_nCorrelationChannelMode & 2) != 0 && (this.m_nCorrelationDisplayChannelMode & 2) != 0)
+                    {
+                        // Adjust if (value < min) then set = min
+                        // 调整if（值<min），则set= min
+                        if (this.m_rCorrelationValue2[i]
+                                < this.m_rCorrelationRangeMin)
                         {
-                            // Adjust if (value < min) then set = min
-                            // 调整if（值<min），则set= min
-                            if (this.m_rCorrelationValue2[_i]
-                                    < this.m_rCorrelationRangeMin)
-                            {
-                                this.m_rCorrelationRangeMin =
-                                        this.m_rCorrelationValue2[_i];
-                            }
-                            // Adjust if (value > max) then set = max
-                            // 调整if（value> max），则set = max
-                            if (this.m_rCorrelationValue2[_i]
-                                    > this.m_rCorrelationRangeMax)
-                            {
-                                this.m_rCorrelationRangeMax =
-                                        this.m_rCorrelationValue2[_i];
-                            }
+                            this.m_rCorrelationRangeMin =
+                                    this.m_rCorrelationValue2[i];
                         }
+                        // Adjust if (value > max) then set = max
+                        // 调整if（value> max），则set = max
+                        if (this.m_rCorrelationValue2[i]
+                                > this.m_rCorrelationRangeMax)
+                        {
+                            this.m_rCorrelationRangeMax =
+                                    this.m_rCorrelationValue2[i];
+                        }
+                    }
 
-                        if (_o != 0 && (this.m_nCorrelationDisplayChannelMode & 4) != 0)
+                    if ((this.m_nCorrelationChannelMode & 4) != 0 && (this.m_nCorrelationDisplayChannelMode & 4) != 0)
+                    {
+                        // Adjust if (value < min) then set = min
+                        // 调整if（值<min），则set= min
+                        if (this.m_rCorrelationValueX[i]
+                                < this.m_rCorrelationRangeMin)
                         {
-                            // Adjust if (value < min) then set = min
-                            // 调整if（值<min），则set= min
-                            if (this.m_rCorrelationValueX[_i]
-                                    < this.m_rCorrelationRangeMin)
-                            {
-                                this.m_rCorrelationRangeMin =
-                                        this.m_rCorrelationValueX[_i];
-                            }
-                            // Adjust if (value > max) then set = max
-                            // 调整if（value> max），则set = max
-                            if (this.m_rCorrelationValueX[_i]
-                                    > this.m_rCorrelationRangeMax)
-                            {
-                                this.m_rCorrelationRangeMax =
-                                        this.m_rCorrelationValueX[_i];
-                            }
+                            this.m_rCorrelationRangeMin =
+                                    this.m_rCorrelationValueX[i];
                         }
-                        _i++;
-                    } while (_i < this.m_nCorrelationLength);
+                        // Adjust if (value > max) then set = max
+                        // 调整if（value> max），则set = max
+                        if (this.m_rCorrelationValueX[i]
+                                > this.m_rCorrelationRangeMax)
+                        {
+                            this.m_rCorrelationRangeMax =
+                                    this.m_rCorrelationValueX[i];
+                        }
+                    }
                 }
                 // In case no data are available or min = max,
                 // 如果没有数据可用或min = max，
@@ -731,12 +718,12 @@ namespace FAlib
                 {
                     // A flat curve is widened by 10 percent of its value on each side, so a value
                     // of 2.0 becomes the range 1.8 to 2.2 and -2.0 the range -2.2 to -1.8.
-                    double _p = this.m_rCorrelationRangeMin > this.m_rCorrelationRangeMax ? 0.0 : Math.Abs(this.m_rCorrelationRangeMax) * 0.1;
-                    this.m_rCorrelationRangeMin = this.m_rCorrelationRangeMax - _p;
-                    this.m_rCorrelationRangeMax = this.m_rCorrelationRangeMax + _p;
+                    double margin = this.m_rCorrelationRangeMin > this.m_rCorrelationRangeMax ? 0.0 : Math.Abs(this.m_rCorrelationRangeMax) * 0.1;
+                    this.m_rCorrelationRangeMin = this.m_rCorrelationRangeMax - margin;
+                    this.m_rCorrelationRangeMax = this.m_rCorrelationRangeMax + margin;
                     // A zero value, or no value at all, cannot be widened by a factor, so a fixed
                     // range of ±0.1 is used instead.
-                    if (_p == 0.0)
+                    if (margin == 0.0)
                     {
                         this.m_rCorrelationRangeMin = -0.1;
                         this.m_rCorrelationRangeMax = 0.1;
