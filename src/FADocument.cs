@@ -856,20 +856,19 @@ namespace FAlib
                 }
                 end = (UInt64)(m_nDuration * upper);
                 index = 0;
-                UInt32[] stream, buffer;
+                UInt32[] buffer;
 
                 if ((m_nChannelMode & 1) != 0)
                 {
-                    stream = m_nStreamPM1;
                     // The running sum of intervals is advanced until it passes start. index then
                     // points to the photon that lies after the cut.
-                    sum = stream[0];
+                    sum = m_nStreamPM1[0];
                     if (sum <= start)
                     {
                         while (index < m_nStreamLengthPM1 - 1)
                         {
                             index++;
-                            sum = sum + stream[index];
+                            sum = sum + m_nStreamPM1[index];
                             if (sum > start)
                             {
                                 break;
@@ -879,7 +878,7 @@ namespace FAlib
                     // The interval of that photon is shortened so it ends exactly at start.
                     // Unsigned wraparound yields the right result, because sum is greater than
                     // start here.
-                    stream[index] = (uint)(stream[index] + (start - sum));
+                    m_nStreamPM1[index] = (uint)(m_nStreamPM1[index] + (start - sum));
                     next = index + 1;
                     if (sum < end)
                     {
@@ -922,21 +921,20 @@ namespace FAlib
                 index = 0;
                 if ((m_nChannelMode & 2) != 0)
                 {
-                    stream = m_nStreamPM2;
-                    sum = stream[0];
+                    sum = m_nStreamPM2[0];
                     if (sum <= start)
                     {
                         while (index < m_nStreamLengthPM2 - 1)
                         {
                             index++;
-                            sum = sum + stream[index];
+                            sum = sum + m_nStreamPM2[index];
                             if (sum > start)
                             {
                                 break;
                             }
                         }
                     }
-                    stream[index] = (uint)(stream[index] + (start - sum));
+                    m_nStreamPM2[index] = (uint)(m_nStreamPM2[index] + (start - sum));
                     next = index + 1;
                     if (sum < end)
                     {
@@ -1033,7 +1031,7 @@ namespace FAlib
 
             UInt64 binSize, newLength, length, i, j, offset, index;
             int arrayLength;
-            UInt32[] buffer, stream;
+            UInt32[] buffer;
             UInt32 count, sum;
             double clock, threshold;
 
@@ -1218,13 +1216,12 @@ namespace FAlib
                 // written, the photons counted so far fill the first bin and the rest stay empty.
                 while (index < this.m_nStreamLengthTM1)
                 {
-                    stream = this.m_nStreamTM1;
                     if (index == 0)
                     {
-                        stream[0] = count;
+                        this.m_nStreamTM1[0] = count;
                         break;
                     }
-                    stream[index] = stream[index - 1];
+                    this.m_nStreamTM1[index] = this.m_nStreamTM1[index - 1];
                     index++;
                 }
 
@@ -1268,13 +1265,12 @@ namespace FAlib
                 }
                 while (index < this.m_nStreamLengthTM2)
                 {
-                    stream = this.m_nStreamTM2;
                     if (index == 0)
                     {
-                        stream[0] = count;
+                        this.m_nStreamTM2[0] = count;
                         break;
                     }
-                    stream[index] = stream[index - 1];
+                    this.m_nStreamTM2[index] = this.m_nStreamTM2[index - 1];
                     index++;
                 }
 
@@ -1681,7 +1677,6 @@ namespace FAlib
         public int CorrelationBestCorrection()
         {
             int current;
-            double[] listA, listB, freqs;
             uint steps = 1;
             uint i;
             if (m_nDetrendMode != 0)
@@ -1722,69 +1717,67 @@ namespace FAlib
                     m_rCurrDetFrequencyB = frequency;
                     CorrelationProcessTime();
                     current = m_nTrendCorrCurrent;
-                    listA = m_rTrendCorrListA;
-                    listB = m_rTrendCorrListB;
                     // The score combines the channel evaluations. A lower value is better, as the
                     // minimum searches below show.
                     switch (m_nEvalModel)
                     {
                         case 0:
-                            listA[current] = m_rTrendCorrEval1;
+                            m_rTrendCorrListA[current] = m_rTrendCorrEval1;
                             break;
                         case 1:
-                            listA[current] = m_rTrendCorrEval2;
+                            m_rTrendCorrListA[current] = m_rTrendCorrEval2;
                             break;
                         case 2:
-                            listA[current] = m_rTrendCorrEvalX;
+                            m_rTrendCorrListA[current] = m_rTrendCorrEvalX;
                             break;
                         case 3:
-                            listA[current] = m_rTrendCorrEval2 + m_rTrendCorrEval1;
+                            m_rTrendCorrListA[current] = m_rTrendCorrEval2 + m_rTrendCorrEval1;
                             break;
                         case 4:
-                            listA[current] = m_rTrendCorrEvalX + m_rTrendCorrEval1;
+                            m_rTrendCorrListA[current] = m_rTrendCorrEvalX + m_rTrendCorrEval1;
                             break;
                         case 5:
-                            listA[current] = m_rTrendCorrEvalX + m_rTrendCorrEval2;
+                            m_rTrendCorrListA[current] = m_rTrendCorrEvalX + m_rTrendCorrEval2;
                             break;
                         case 6:
-                            listA[current] = m_rTrendCorrEval2 + m_rTrendCorrEval1 + m_rTrendCorrEvalX;
+                            m_rTrendCorrListA[current] = m_rTrendCorrEval2 + m_rTrendCorrEval1 + m_rTrendCorrEvalX;
                             break;
                         case 7:
-                            listA[current] = m_rTrendCorrEval2 * m_rTrendCorrEval1;
+                            m_rTrendCorrListA[current] = m_rTrendCorrEval2 * m_rTrendCorrEval1;
                             break;
                         case 8:
-                            listA[current] = m_rTrendCorrEvalX * m_rTrendCorrEval1;
+                            m_rTrendCorrListA[current] = m_rTrendCorrEvalX * m_rTrendCorrEval1;
                             break;
                         case 9:
-                            listA[current] = m_rTrendCorrEvalX * m_rTrendCorrEval2;
+                            m_rTrendCorrListA[current] = m_rTrendCorrEvalX * m_rTrendCorrEval2;
                             break;
                         case 10:
-                            listA[current] = m_rTrendCorrEval2 * m_rTrendCorrEval1 * m_rTrendCorrEvalX;
+                            m_rTrendCorrListA[current] = m_rTrendCorrEval2 * m_rTrendCorrEval1 * m_rTrendCorrEvalX;
                             break;
                         case 11:
-                            listA[current] = m_rTrendCorrEval1;
+                            m_rTrendCorrListA[current] = m_rTrendCorrEval1;
                             break;
                         default:
-                            listA[current] = m_rTrendCorrEval1;
+                            m_rTrendCorrListA[current] = m_rTrendCorrEval1;
                             break;
                     }
                     // Model 11 evaluates both channels separately
                     // 模型11分别评估两个通道
                     if (m_nEvalModel == 11)
                     {
-                        listB[current] = m_rTrendCorrEval2;
+                        m_rTrendCorrListB[current] = m_rTrendCorrEval2;
                     }
                     else
                     {
-                        listB[current] = listA[current];
+                        m_rTrendCorrListB[current] = m_rTrendCorrListA[current];
                     }
                     // This keeps a running best during the runs. The full search below repeats it
                     // once all scores are known.
-                    if (listA[current] < listA[m_nTrendCorrBestA])
+                    if (m_rTrendCorrListA[current] < m_rTrendCorrListA[m_nTrendCorrBestA])
                     {
                         m_nTrendCorrBestA = current;
                     }
-                    if (listB[current] < listB[m_nTrendCorrBestB])
+                    if (m_rTrendCorrListB[current] < m_rTrendCorrListB[m_nTrendCorrBestB])
                     {
                         m_nTrendCorrBestB = current;
                     }
@@ -1799,16 +1792,14 @@ namespace FAlib
             m_nTrendCorrCurrent = 0;
             if (0 < steps)
             {
-                listA = m_rTrendCorrListA;
-                listB = m_rTrendCorrListB;
                 do
                 {
                     current = m_nTrendCorrCurrent;
-                    if (listA[current] < listA[m_nTrendCorrBestA])
+                    if (m_rTrendCorrListA[current] < m_rTrendCorrListA[m_nTrendCorrBestA])
                     {
                         m_nTrendCorrBestA = current;
                     }
-                    if (listB[current] < listB[m_nTrendCorrBestB])
+                    if (m_rTrendCorrListB[current] < m_rTrendCorrListB[m_nTrendCorrBestB])
                     {
                         m_nTrendCorrBestB = current;
                     }
@@ -1830,9 +1821,8 @@ namespace FAlib
             }
 
             m_nCurrCorrFrequency = m_nCorrelationFrequency;
-            freqs = m_rTrendCorrFreq;
-            m_rCurrDetFrequencyA = freqs[m_nTrendCorrBestA];
-            m_rCurrDetFrequencyB = freqs[m_nTrendCorrBestB];
+            m_rCurrDetFrequencyA = m_rTrendCorrFreq[m_nTrendCorrBestA];
+            m_rCurrDetFrequencyB = m_rTrendCorrFreq[m_nTrendCorrBestB];
             // The lag table is rebuilt for the full correlation frequency before the final run
             // with the chosen frequencies.
             CorrelationDetermineLength();
