@@ -595,7 +595,7 @@ namespace FAlib
             this.m_bImportedAvailable = 0;
 
             i = 0;
-            while (true)
+            do
             {
                 // Once retVal drops to 0, later AppendRaw calls are skipped and the result stays
                 // 0.
@@ -608,9 +608,7 @@ namespace FAlib
                     retVal = 0;
                 }
                 i++;
-                if (i >= this.m_nImportRawListLength)
-                    break;
-            }
+            } while (i < this.m_nImportRawListLength);
 
             // The flag says whether the import succeeded.
             this.m_bImportedAvailable = retVal;
