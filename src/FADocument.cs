@@ -531,9 +531,9 @@ namespace FAlib
             {
                 return null;
             }
-            Byte* ss;
+            Byte* result;
             int written;
-            int i;
+            int size;
             int n = 0;
             while (s[n] != 0)
             {
@@ -543,29 +543,29 @@ namespace FAlib
             // never receive null for an empty string.
             if (n == 0)
             {
-                ss = (Byte*)Module1.yv(1);
-                ss[0] = 0;
-                return ss;
+                result = (Byte*)Module1.yv(1);
+                result[0] = 0;
+                return result;
             }
             // The first call passes a null target and only measures the size needed. The extra
             // byte allocated below holds the terminator, which is added because the length n
             // excludes it.
-            i = Module1.WideCharToMultiByte(0, 0, s, n, null, 0, null, null);
-            if (i == 0)
+            size = Module1.WideCharToMultiByte(0, 0, s, n, null, 0, null, null);
+            if (size == 0)
             {
                 return null;
             }
-            ss = (Byte*)Module1.yv((uint)(i + 1));
-            written = Module1.WideCharToMultiByte(0, 0, s, n, ss, i, null, null);
+            result = (Byte*)Module1.yv((uint)(size + 1));
+            written = Module1.WideCharToMultiByte(0, 0, s, n, result, size, null, null);
             if (written == 0)
             {
                 // When the conversion fails, the buffer is released here so it is not leaked
                 // before returning null.
-                Module1.yw(ss);
+                Module1.yw(result);
                 return null;
             }
-            ss[i] = 0;
-            return ss;
+            result[size] = 0;
+            return result;
         }
 
         public unsafe string WCharToString(char* input)
