@@ -22,7 +22,7 @@ namespace FAlib
             {
                 m_nCorrelationLagIndex[k] = lag;
                 m_rCorrelationLagTime[k] = lag * 1e+06 / m_nCurrCorrFrequency;
-                lag += (UInt64)Math.Pow(m_nCorrelationMTBase, (double)(k / m_nCorrelationMTSteps));
+                lag += (UInt64)Math.Pow(m_nCorrelationMTBase, k / m_nCorrelationMTSteps);
             }
             if (m_nCorrelationLength == 0 || m_nCorrelationLagIndex[m_nCorrelationLength - 1] >= length)
             {

@@ -75,7 +75,7 @@ namespace FAlib
                 m_nStreamPM1 = new UInt32[words];
                 for (i = 0; i < words; i++)
                 {
-                    m_nStreamPM1[i] = BinaryPrimitives.ReadUInt32LittleEndian(data.Slice((int)(i * 4)));
+                    m_nStreamPM1[i] = BinaryPrimitives.ReadUInt32LittleEndian(data.Slice((int)(i * recordSize)));
                     sum += m_nStreamPM1[i];
                 }
                 m_nStreamLengthPM1 = words;
@@ -99,7 +99,7 @@ namespace FAlib
                     sum += m_nStreamTM1[i];
                     if (m_nImportRawFormat == 2)
                     {
-                        m_nStreamTM2[i] = BinaryPrimitives.ReadUInt32LittleEndian(data.Slice((int)(i * 8 + 4)));
+                        m_nStreamTM2[i] = BinaryPrimitives.ReadUInt32LittleEndian(data.Slice((int)(i * recordSize + 4)));
                         sum2 += m_nStreamTM2[i];
                     }
                 }
