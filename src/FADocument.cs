@@ -1180,7 +1180,7 @@ namespace FAlib
             count = 0;
             sum = 0;
 
-            // Split the photon data into little peaces of time data
+            // Split the photon data into little pieces of time data
             // 将光子数据分割成小块的时间数据
             // check the channel 1 to use
             // Check if bit 1 is set
